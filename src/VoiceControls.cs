@@ -26,6 +26,15 @@ namespace ValheimVoiceControls {
    }
    return found??throw new MissingMethodException(type.FullName,name+" (expected signature)");
   }
+  private void Awake(){
+   var lines=VoiceCatalog.Load();Config.SaveOnConfigSet=false;
+   var groups=VoiceCatalog.Groups.ToDictionary(g=>g.Section,g=>Config.BindConfig(g.Section,"Enabled",true,"Off silences every line below.",false));
+   policy=new VoicePolicy(lines.ToDictionary(l=>l,l=>Config.BindConfig(l.Section,l.Key,true,l.OriginalText,false)),groups);
+   Config.Save();Config.SaveOnConfigSet=true;loadedStamp=FileStamp();
+   harmony=new Harmony(PluginGuid);var plugin=AccessTools.TypeByName("AudioDialogues.AudioDialoguesPlugin");
+   harmony.Patch(RequireMethod(plugin,"Play2D","System.String"),new HarmonyMethod(typeof(VoiceControls),nameof(Filter2D)));
+   harmony.Patch(RequireMethod(plugin,"PlaySpatial","UnityEngine.MonoBehaviour","System.String"),new HarmonyMethod(typeof(VoiceControls),nameof(FilterSpatial)));
+  }
   static bool FilterSpatial(string __1)=>policy==null || policy.Allows(__1);
   static bool Filter2D(string __0)=>policy==null || policy.Allows(__0);
   private string FileStamp(){
@@ -70,5 +79,13 @@ namespace ValheimVoiceControls {
  public sealed class VoicePolicy {
   // Top-level and group switches suppress every descendant.
   private readonly Dictionary<string,Func<bool>> allowed;
+  public VoicePolicy(Dictionary<VoiceLine,ConfigEntry<bool>> lines,Dictionary<string,ConfigEntry<bool>> groups){
+   allowed=new Dictionary<string,Func<bool>>(StringComparer.OrdinalIgnoreCase);
+   foreach(var line in lines){
+    var chain=new List<ConfigEntry<bool>>{line.Value};for(var s=line.Key.Section;s!=null;s=VoiceCatalog.Groups.First(g=>g.Section==s).Parent) chain.Add(groups[s]);
+    allowed[line.Key.Key]=()=>chain.All(e=>e.Value);
+   }
+  }
+  public bool Allows(string key)=>!allowed.TryGetValue(key,out var rule)||rule();
  }
 }
