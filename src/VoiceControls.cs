@@ -16,12 +16,12 @@ namespace ValheimVoiceControls {
   public const string AudioDialoguesGuid="Tchernobill.AudioDialogues";
   private static VoicePolicy policy;
   private Harmony harmony;private float nextCheck;private string loadedStamp;private string pendingStamp;private bool reloadErrorLogged;
-  internal static MethodInfo RequireMethod(Type type,string name,params string[] parameterNames){
+  internal static MethodInfo RequireMethod(Type type,string name,params string[] parameterTypeNames){
    MethodInfo found=null;
    foreach(var m in type.GetMethods(BindingFlags.Public|BindingFlags.NonPublic|BindingFlags.Static)){
     if(m.Name!=name||m.ReturnType!=typeof(void)||m.IsGenericMethod) continue;
-    var p=m.GetParameters();if(p.Length!=parameterNames.Length) continue;
-    bool ok=true;for(int i=0;i<p.Length;i++) ok&=p[i].ParameterType.FullName==parameterNames[i];
+    var p=m.GetParameters();if(p.Length!=parameterTypeNames.Length) continue;
+    bool ok=true;for(int i=0;i<p.Length;i++) ok&=p[i].ParameterType.FullName==parameterTypeNames[i];
     if(!ok) continue;if(found!=null) throw new InvalidOperationException("Ambiguous AudioDialogues endpoint: "+name);found=m;
    }
    return found??throw new MissingMethodException(type.FullName,name+" (expected signature)");
